@@ -84,8 +84,9 @@ internal class KaoswapFaceViewer : Form
 		//! Drawer for To-PictureBox
 		InitPictureBoxList();
 
-		// Boxes must exist before the first fill; Shown runs once, after the first Activated has
-		// loaded data.
+		// Boxes must exist before the first fill; Shown may come before the first Activated (as
+		// under Mono), so the data and name list are loaded here too.
+		form_Activated(o, e);
 		UpdatePictureBoxList(0);
 		InitFileWatcher();
 	}
@@ -205,9 +206,8 @@ internal class KaoswapFaceViewer : Form
 	private void InitFileWatcher()
 	{
 		watcher = new FileSystemWatcher();
-		// Watches the startup folder for the file's name only, so a target path elsewhere is not
-		// watched.
-		watcher.Path = Application.StartupPath;
+		// Watches the target file's own folder for the file's name.
+		watcher.Path = Path.GetDirectoryName(Path.GetFullPath(strTargetFile));
 		watcher.Filter = Path.GetFileName(strTargetFile);
 		watcher.NotifyFilter = NotifyFilters.LastWrite;
 		watcher.IncludeSubdirectories = false;
@@ -220,9 +220,9 @@ internal class KaoswapFaceViewer : Form
 	private void form_KeyDown(object sender, KeyEventArgs e)
 	{
 		int iOldPos = iBushouStartPosition;
-		// Last page start, rounded down to a multiple of 100: with 1234 faces it is 1200, and with
-		// exactly 1200 it is also 1200, which can show an empty page.
-		int iBushouStartPosition_max = BUSHOU_NUM / 100 * 100;
+		// Last page start, the greatest multiple of 100 below the face count: with 1234 faces it is
+		// 1200, with exactly 1200 it is 1100, and with none it is 0.
+		int iBushouStartPosition_max = (BUSHOU_NUM - 1) / 100 * 100;
 		switch (e.KeyCode)
 		{
 			case Keys.Left:
