@@ -115,7 +115,8 @@ public class KaoswapFaceViewerTests : IDisposable
 		typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new KeyEventArgs(key) });
 	}
 
-	// Answers every message box with the button of that text (or its only one) and notes its text.
+	// Answers every message box with the button of that text (or its only one) and notes its text,
+	// which Mono's message box keeps in msgbox_text.
 	private System.Windows.Forms.Timer Answer(Form form, string strButton)
 	{
 		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
