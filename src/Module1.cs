@@ -61,13 +61,13 @@ internal static class Module1
 	}
 
 	// delete of a native block
-	public static unsafe void ro(sbyte* p)
+	public static unsafe void FreeNativeBlock(sbyte* p)
 	{
 		Marshal.FreeHGlobal((IntPtr)p);
 	}
 
 	// std::string layout: 16-byte inline buffer (or heap pointer once capacity >= 16), size at 16, capacity at 20
-	public static unsafe void kh(std.NativeBuffer* target, bool built, uint newSize)
+	public static unsafe void TidyNativeBuffer(std.NativeBuffer* target, bool built, uint newSize)
 	{
 		byte* p = (byte*)target;
 		if (built && 16 <= *(uint*)(p + 20))
@@ -81,7 +81,7 @@ internal static class Module1
 		p[newSize] = 0;
 	}
 
-	public static unsafe void kg(std.NativeBuffer* target, std.NativeBuffer* source, uint pos, uint count)
+	public static unsafe void AssignNativeBuffer(std.NativeBuffer* target, std.NativeBuffer* source, uint pos, uint count)
 	{
 		byte* src = (byte*)source;
 		uint srcSize = *(uint*)(src + 16);

@@ -9,13 +9,13 @@ namespace std
 		{
 			*(int*)((byte*)target + 16) = 0;
 			*(int*)((byte*)target + 20) = 0;
-			Module1.kh(target, false, 0u);
-			Module1.kg(target, source, 0u, uint.MaxValue);
+			Module1.TidyNativeBuffer(target, false, 0u);
+			Module1.AssignNativeBuffer(target, source, 0u, uint.MaxValue);
 		}
 
 		public static unsafe void Release(NativeBuffer* target)
 		{
-			Module1.kh(target, true, 0u);
+			Module1.TidyNativeBuffer(target, true, 0u);
 		}
 	}
 

@@ -49,12 +49,12 @@ namespace msclr.interop
 
 		private unsafe void FreeOnDispose()
 		{
-			Module1.ro(_ptr);
+			Module1.FreeNativeBlock(_ptr);
 		}
 
 		private unsafe void FreeOnFinalize()
 		{
-			Module1.ro(_ptr);
+			Module1.FreeNativeBlock(_ptr);
 		}
 
 		protected virtual void Dispose(bool disposing)
