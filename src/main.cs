@@ -47,7 +47,7 @@ internal class KaoswapFaceViewer : Form
 	private static string importer = "KaoswapFaceImporter.exe";
 	private static string strFontName = "MS Gothic";
 	private static string strTargetFile;
-	private static BushouNameList_Importer bsNameListImpoter;
+	private static BushouNameList_Importer bsNameListImporter;
 	private static List<string> strBushouFullNameList;
 
 	public KaoswapFaceViewer(string strTargetFileName)
@@ -103,8 +103,8 @@ internal class KaoswapFaceViewer : Form
 
 	private void InitBushouNameList()
 	{
-		bsNameListImpoter = new BushouNameList_Importer();
-		strBushouFullNameList = bsNameListImpoter.GetBushouFullNameList();
+		bsNameListImporter = new BushouNameList_Importer();
+		strBushouFullNameList = bsNameListImporter.GetBushouFullNameList();
 	}
 
 	private void InitPictureBoxList()
@@ -161,7 +161,7 @@ internal class KaoswapFaceViewer : Form
 		this.ResumeLayout();
 	}
 
-	private string GettLabelText(int iBushouID)
+	private string GetLabelText(int iBushouID)
 	{
 		if (0 <= iBushouID && iBushouID < strBushouFullNameList.Count)
 		{
@@ -195,7 +195,7 @@ internal class KaoswapFaceViewer : Form
 				int iBushouID = iStartBushouID + i;
 
 				pb.Image = Module1.GetBushouFaceImage(iBushouID);
-				lbList[i].Text = GettLabelText(iBushouID);
+				lbList[i].Text = GetLabelText(iBushouID);
 
 				i++;
 			} while (i < pbList.Count);
