@@ -150,7 +150,7 @@ internal class KaoswapFaceViewer : Form
 				lb.Top = pb.Bottom - 1;
 				lb.Text = "";
 				lb.TextAlign = ContentAlignment.TopCenter;
-				lb.Font = new Font(strFontName, (float)7);
+				lb.Font = new Font(strFontName, 7);
 
 				lbList.Add(lb);
 				this.Controls.Add(lb);
@@ -165,15 +165,15 @@ internal class KaoswapFaceViewer : Form
 	{
 		if (0 <= iBushouID && iBushouID < strBushouFullNameList.Count)
 		{
-			string sb = strBushouFullNameList[iBushouID];
+			string strName = strBushouFullNameList[iBushouID];
 
 			// Names longer than six characters become five characters plus an ellipsis, keeping
 			// the label to six.
-			if (sb.Length > 6)
+			if (strName.Length > 6)
 			{
-				sb = sb.Substring(0, 5) + "…";
+				strName = strName.Substring(0, 5) + "…";
 			}
-			return sb + "\n" + String.Format("└ {0:D4} ┘", iBushouID + 1);
+			return strName + "\n" + String.Format("└ {0:D4} ┘", iBushouID + 1);
 		}
 
 		// Outside the name list, only the 1-based four-digit number is shown, e.g. ID 41 gives
@@ -191,10 +191,9 @@ internal class KaoswapFaceViewer : Form
 		{
 			do
 			{
-				PictureBox pb = pbList[i];
 				int iBushouID = iStartBushouID + i;
 
-				pb.Image = Module1.GetBushouFaceImage(iBushouID);
+				pbList[i].Image = Module1.GetBushouFaceImage(iBushouID);
 				lbList[i].Text = GetLabelText(iBushouID);
 
 				i++;
@@ -287,26 +286,24 @@ internal class KaoswapFaceViewer : Form
 	private void OutputAllFaceToBmp()
 	{
 		int i;
-		string sb;
-		Exception e = null;
+		string strFileName;
 		int iErrCount = 0; // count of errored number
 		for (i = 0; i < BUSHOU_NUM; i++)
 		{
 			Image img = Module1.GetBushouFaceImage(i);
 			// Files are numbered from 1, e.g. face 0 goes to kao_3bit\0001.bmp, relative to the
 			// working directory.
-			sb = String.Format(outDirName + "\\{0:D4}.bmp", i + 1);
+			strFileName = String.Format(outDirName + "\\{0:D4}.bmp", i + 1);
 
 			try
 			{
-				img.Save(sb);
+				img.Save(strFileName);
 			}
 			catch (Exception err)
 			{
-				e = err;
 				iErrCount++;
 				// A failed save is reported and the loop continues with the next face.
-				MessageBox.Show(e.Message + "\n" + sb);
+				MessageBox.Show(err.Message + "\n" + strFileName);
 			}
 		}
 		MessageBox.Show("完了");
