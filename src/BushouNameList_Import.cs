@@ -1,8 +1,6 @@
 using System.IO;
 using System.Text;
 
-/* BushouNameList_Importer BEGIN */
-
 internal partial class BushouNameList_Importer
 {
 	//! Name list in the working folder: one full name a line, in the system's default encoding
@@ -17,5 +15,3 @@ internal partial class BushouNameList_Importer
 		}
 	}
 }
-
-/* BushouNameList_Importer END */

@@ -4,8 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-/* Module1 BEGIN */
-
 // The program's global functions.
 internal static class Module1
 {
@@ -104,5 +102,3 @@ internal static class Module1
 		*(uint*)(p + 20) = Math.Max(n, 15u);
 	}
 }
-
-/* Module1 END */

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 
-/* BushouNameList_Importer BEGIN */
-
 internal partial class BushouNameList_Importer
 {
 	private unsafe sbyte* szBushouTargetFileName;
@@ -24,12 +22,6 @@ internal partial class BushouNameList_Importer
 		return lstStrFullName;
 	}
 }
-
-/* BushouNameList_Importer END*/
-
-
-
-/* KaoswapFaceViewer BEGIN */
 
 internal class KaoswapFaceViewer : Form
 {
@@ -316,5 +308,3 @@ internal class KaoswapFaceViewer : Form
 		UpdatePictureBoxList(iBushouStartPosition);
 	}
 }
-
-/* KaoswapFaceViewer END*/
