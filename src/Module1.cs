@@ -8,8 +8,8 @@ using System.Windows.Forms;
 internal static class Module1
 {
 	// A face is 64 x 80 pixels at 3 bits a pixel: 80 rows of three 8-byte bit planes.
-	private const int iFaceWidth = 64;
-	private const int iFaceHeight = 80;
+	internal const int iFaceWidth = 64;
+	internal const int iFaceHeight = 80;
 	private const int iRowBytes = iFaceWidth / 8 * 3;
 	private const int iFaceBytes = iRowBytes * iFaceHeight;
 	//! Whole face data file as last read

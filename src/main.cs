@@ -86,8 +86,8 @@ internal class KaoswapFaceViewer : Form
 	private void SetFormAttribute()
 	{
 		this.StartPosition = FormStartPosition.Manual;
-		this.Width = 830;      // 830
-		this.Height = 1022;    // 1022
+		this.Width = 830;
+		this.Height = 1022;
 		this.MaximizeBox = false;
 
 		this.KeyDown += new KeyEventHandler(form_KeyDown);
@@ -118,8 +118,8 @@ internal class KaoswapFaceViewer : Form
 			{
 				// Add PictureBox
 				pb = new PictureBox();
-				pb.Width = 64;     // = 4 x 16
-				pb.Height = 80;    // = 5 x 16
+				pb.Width = Module1.iFaceWidth;
+				pb.Height = Module1.iFaceHeight;
 				pb.Left = x;
 				pb.Top = y;
 				pb.Image = null;
